@@ -32,6 +32,23 @@ namespace BrabeTro
         private AutoResetEvent _nextItemEvent;
         private AutoResetEvent _abortEvent;
         private ConversionCntrl wsConversionCntrl;
+
+        public ConversionProgressWindow(string outputFolderPath, oiFormat format, oiCompression compression, double quality, ObservableCollection<WorkspaceItem> listWorkspaces, MainWindow wndMain)
+        {
+            InitializeComponent();
+            this._outputFolderPath = outputFolderPath;
+            this._format = format;
+            this._compression = compression;
+            this._quality = quality;
+            this._listWorkspaces = listWorkspaces;
+            this._wndMain = wndMain;
+            this._queueWorkspaces = new Queue<WorkspaceItem>(listWorkspaces);
+            this._nextItemEvent = new AutoResetEvent(false);
+
+            this.wsConversionCntrl = new ConversionCntrl();
+            this.wsConversionCntrl.Quality = quality;
+            this.wsConversionCntrl.ProgressEvent += wsConversionCntrl_ProgressEvent;
+        }
      
         /// <summary>
         /// Receives progress from the conversion control as a mode and a value. Mode 1 is init, 2

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
 using System.Threading;
@@ -22,6 +23,19 @@ namespace BrabeTro
         private string _outputFolderPath;
         private oiCopyTileFormat _tileFormat;
         private double _quality;
+
+        public CopyWorkspaceProgressWindow(string outputFolderPath, oiCopyTileFormat tileFormat, double quality, ObservableCollection<WorkspaceItem> listWorkspaces)
+        {
+            InitializeComponent();
+            this._outputFolderPath = outputFolderPath;
+            this._tileFormat = tileFormat;
+            this._quality = quality;
+            this._queueWorkspaces = new Queue<WorkspaceItem>(listWorkspaces);
+            this._nextItemEvent = new AutoResetEvent(false);
+
+            this.wsConversionCntrl = new ConversionCntrl();
+            this.wsConversionCntrl.ProgressEvent += wsConversionCntrl_ProgressEvent;
+        }
 
         private void Window_Closing(object sender, CancelEventArgs e)
         {
