@@ -28,5 +28,28 @@ namespace LorreVia.Tests
         {
             Assert.Equal(expected, Call(itemClass, "StringToEnum", spelling).ToString());
         }
+
+        /// <summary>
+        /// The stored name is the dialog item's Name, and reads back to the same value.
+        /// </summary>
+        [Theory]
+        [InlineData(typeof(FormatItem), "RalreLor.oiFormat", "oi_Aperio", "Aperio")]
+        [InlineData(typeof(FormatItem), "RalreLor.oiFormat", "oi_AperioForIMS", "Aperio SVS for IMS")]
+        [InlineData(typeof(FormatItem), "RalreLor.oiFormat", "oi_AperioForInstaslide", "Aperio SVS for Instaslide")]
+        [InlineData(typeof(FormatItem), "RalreLor.oiFormat", "oi_BigTiff", "BigTiff")]
+        [InlineData(typeof(FormatItem), "RalreLor.oiFormat", "oi_Tiff", "Tiff")]
+        [InlineData(typeof(FormatItem), "RalreLor.oiFormat", "oi_SZI", "EasyZoom")]
+        [InlineData(typeof(CompressionItem), "RalreLor.oiCompression", "oiNoCompression", "None")]
+        [InlineData(typeof(CompressionItem), "RalreLor.oiCompression", "oiJPEGCompression", "Jpeg")]
+        [InlineData(typeof(TileFormatItem), "RalreLor.oiCopyTileFormat", "oiTileFormatOriginal", "Original")]
+        [InlineData(typeof(TileFormatItem), "RalreLor.oiCopyTileFormat", "oiTileFormatBitmap", "Bitmap")]
+        [InlineData(typeof(TileFormatItem), "RalreLor.oiCopyTileFormat", "oiTileFormatJPEG", "JPEG")]
+        [InlineData(typeof(TileFormatItem), "RalreLor.oiCopyTileFormat", "oiTileFormatTiff", "Tiff")]
+        public void StoredName_ReadsBackToTheSameValue(Type itemClass, string enumType, string valueName, string storedName)
+        {
+            object value = Enum.Parse(itemClass.Assembly.GetType(enumType), valueName);
+            Assert.Equal(storedName, Call(itemClass, "EnumToString", value));
+            Assert.Equal(value, Call(itemClass, "StringToEnum", storedName));
+        }
     }
 }

@@ -69,10 +69,10 @@ namespace BrabeTro
                     result = "Aperio";
                     break;
                 case oiFormat.oi_AperioForIMS:
-                    result = "SVS for IMS";
+                    result = "Aperio SVS for IMS";
                     break;
                 case oiFormat.oi_AperioForInstaslide:
-                    result = "SVS for Instaslide";
+                    result = "Aperio SVS for Instaslide";
                     break;
                 case oiFormat.oi_BigTiff:
                     result = "BigTiff";
@@ -95,8 +95,8 @@ namespace BrabeTro
         /// </summary>
         public static oiFormat StringToEnum(string value)
         {
-            // Strings without a match, including the spaced names that EnumToString returns, yield
-            // oi_Aperio.
+            // Strings without a match yield oi_Aperio. Every name that EnumToString returns maps
+            // back to its own value.
             oiFormat result = oiFormat.oi_Aperio;
 
             // The accepted strings are all distinct, so at most one check matches and the order of
@@ -111,12 +111,12 @@ namespace BrabeTro
                 result = oiFormat.oi_Aperio;
             }
 
-            if ("svsforims" == value.ToLower())
+            if ("svsforims" == value.ToLower() || "aperio svs for ims" == value.ToLower())
             {
                 result = oiFormat.oi_AperioForIMS;
             }
 
-            if ("svsforinstaslide" == value.ToLower())
+            if ("svsforinstaslide" == value.ToLower() || "aperio svs for instaslide" == value.ToLower())
             {
                 result = oiFormat.oi_AperioForInstaslide;
             }
