@@ -194,11 +194,6 @@ namespace BrabeTro
 
                 WorkspaceItem item = _queueWorkspaces.Dequeue();
 
-                activeItem = item;//workitem has to be marked as done when user cancels
-
-                // n counts every dequeued item, including unselected ones that are then skipped.
-                worker.ReportProgress(n++, item);
-
                 // Unselected items send no done event, so the loop must signal itself or it would
                 // block forever.
                 if (!item.isSelected)
@@ -206,6 +201,10 @@ namespace BrabeTro
                     _nextItemEvent.Set();
                     continue;
                 }
+
+                activeItem = item;//workitem has to be marked as done when user cancels
+
+                worker.ReportProgress(n++, item);
 
                 if (item.MagName.Length > 0)
                     this.wsConversionCntrl.SetObjectiveInfo(item.MagName, item.Mag);
