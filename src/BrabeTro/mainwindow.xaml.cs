@@ -175,10 +175,6 @@ namespace BrabeTro
         {
             RemoveListViewSelections();
         }
-        /// <summary>
-        /// Unlike Convert, this dialog neither passes nor reads Quality, so the stored quality is
-        /// left unchanged.
-        /// </summary>
         private void btnConfigure_Click(object sender, RoutedEventArgs e)
         {
             ConfigureWindow configureWindow = new ConfigureWindow();
@@ -187,11 +183,13 @@ namespace BrabeTro
             configureWindow.OutputPath = this._outputPath;
             configureWindow.Format = this._format;
             configureWindow.Compression = this._compression;
+            configureWindow.Quality = this._quality;
             if (configureWindow.ShowDialog() == true)
             {
                 this._outputPath = configureWindow.OutputPath;
                 this._format = configureWindow.Format;
                 this._compression = configureWindow.Compression;
+                this._quality = configureWindow.Quality;
                 this.SaveConfiguration(_configurationFile);
             }
         }
