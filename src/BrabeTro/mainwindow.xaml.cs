@@ -399,6 +399,7 @@ namespace BrabeTro
                 }
                 MessageBox.Show(monoMessage, "Unsupported Mono Workspaces", MessageBoxButton.OK, MessageBoxImage.Error);
                 Close();
+                return;
             }
 
             if (progressDialog.OutputList.Count <= 0)
