@@ -10,6 +10,14 @@ namespace BrabeTro
     /// </summary>
     public partial class App : Application
     {
+        /// <summary>
+        /// Resolves referenced assemblies through Costura before any window is made.
+        /// </summary>
+        static App()
+        {
+            Costura.AssemblyLoader.Attach();
+        }
+
         private void Application_Startup(object sender, StartupEventArgs e)
         {
             // default parameter values
