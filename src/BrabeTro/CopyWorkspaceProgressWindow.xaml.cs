@@ -62,7 +62,7 @@ namespace BrabeTro
 
         void _worker_ProgressChanged(object sender, ProgressChangedEventArgs e)
         {
-           
+            txtBlkFilename.Text = ((WorkspaceItem)e.UserState).Filename;
         }
 
         /// <summary>
@@ -121,6 +121,22 @@ namespace BrabeTro
                     _nextItemEvent.Set();
                     break;
             }
+        }
+
+        /// <summary>
+        /// Disabled first so the cancel steps run only once.
+        /// </summary>
+        private void btnCancel_Click(object sender, RoutedEventArgs e)
+        {
+            btnCancel.IsEnabled = false;
+
+            // CancelAsync only sets a flag. The control's Abort ends the running copy so the loop
+            // can wake and see the flag.
+            if (_worker != null)
+                _worker.CancelAsync();
+
+            if (wsConversionCntrl != null)
+                wsConversionCntrl.Abort();
         }
 
         /// <summary>
