@@ -99,7 +99,7 @@ namespace RalreLor
 
                 string tileFolder = TileFolder(workspaceFile);
                 string destFolder = Path.Combine(outputFolder, Path.GetFileName(tileFolder));
-                List<string> tiles = Tiles(tileFolder);
+                HashSet<string> tiles = new HashSet<string>(Tiles(tileFolder));
                 List<string> files = new List<string>(Directory.GetFiles(tileFolder));
                 files.Insert(0, workspaceFile);
                 Directory.CreateDirectory(destFolder);
