@@ -1,7 +1,9 @@
 using System;
 using System.Drawing;
 using System.Drawing.Imaging;
+using System.Globalization;
 using System.IO;
+using System.Threading;
 using BrabeTro;
 using Xunit;
 
@@ -82,15 +84,36 @@ namespace LorreVia.Tests
             item = Scan(WriteWorkspace(9, 48, PixelFormat.Format24bppRgb, "40"), true);
             Assert.Equal("40x Fluor", item.MagName);
             Assert.Equal(40.0, item.Mag);
+
+            // Without a Culture element, "2,5" is read as 2.5 whatever the current culture.
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                item = Scan(WriteWorkspace(9, 48, PixelFormat.Format24bppRgb, "2,5"), true);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
+            Assert.Equal(2.5, item.Mag);
         }
 
         [Fact]
-        public void GetScanInfo_MarksAnIndexedTileMonoAndRefusesAWorkspaceWithoutItsFolder()
+        public void GetScanInfo_MarksAnIndexedTileMonoAndRefusesAWorkspaceWithoutItsTiles()
         {
             string sws = WriteWorkspace(9, 48, PixelFormat.Format8bppIndexed, null);
-            Assert.True(Scan(sws, true).isMono);
+            string tileFolder = Path.GetDirectoryName(sws) + "\\Scan";
+            // Tiles.dat is only read, so another reader holding it open does not stop the scan.
+            using (File.Open(tileFolder + "\\Tiles.dat", FileMode.Open, FileAccess.Read, FileShare.Read))
+            {
+                Assert.True(Scan(sws, true).isMono);
+            }
 
-            Directory.Delete(Path.GetDirectoryName(sws) + "\\Scan");
+            File.Delete(tileFolder + "\\Tiles.dat");
+            Scan(sws, false);
+
+            Directory.Delete(tileFolder, true);
             Scan(sws, false);
         }
 

@@ -73,12 +73,14 @@ namespace BrabeTro
                     break;
 
                 // Only a non-null activeItem becomes Completed. Cancelling clears activeItem
-                // first, so a cancelled item keeps its Cancelled status.
+                // first, so a cancelled item keeps its Cancelled status. It is read once, as Cancel
+                // may clear it on the UI thread meanwhile.
                 case 3: //Done
-                    if (activeItem != null)
+                    WorkspaceItem doneItem = activeItem;
+                    if (doneItem != null)
                     {
-                        activeItem.Status = "Completed";
-                        _wndMain.UpdateItemStatus(activeItem);
+                        doneItem.Status = "Completed";
+                        _wndMain.UpdateItemStatus(doneItem);
                     }
 
                     // Releases the worker loop so it takes the next queued item.
@@ -94,10 +96,11 @@ namespace BrabeTro
                     this.Dispatcher.Invoke(() => { progressBar.Maximum = val; });
                     this.Dispatcher.Invoke(() => { this.SetProgress(0); });
 
-                    if (activeItem != null)
+                    WorkspaceItem preparingItem = activeItem;
+                    if (preparingItem != null)
                     {
-                        activeItem.Status = "Converting";
-                        _wndMain.UpdateItemStatus(activeItem);
+                        preparingItem.Status = "Converting";
+                        _wndMain.UpdateItemStatus(preparingItem);
                     }
 
                     break;
@@ -302,8 +305,17 @@ namespace BrabeTro
                 wsConversionCntrl.Abort();
         }
 
+        /// <summary>
+        /// Closing mid-batch stops the worker and the running job, as Cancel does, before the
+        /// control is released.
+        /// </summary>
         private void Window_Closing(object sender, CancelEventArgs e)
         {
+            if (_worker != null)
+                _worker.CancelAsync();
+
+            if (wsConversionCntrl != null)
+                wsConversionCntrl.Abort();
             wsConversionCntrl = null;
         }
 

@@ -37,8 +37,17 @@ namespace BrabeTro
             this.wsConversionCntrl.ProgressEvent += wsConversionCntrl_ProgressEvent;
         }
 
+        /// <summary>
+        /// Closing mid-copy stops the worker and the running copy, as Cancel does, before the
+        /// control is released.
+        /// </summary>
         private void Window_Closing(object sender, CancelEventArgs e)
         {
+            if (_worker != null)
+                _worker.CancelAsync();
+
+            if (wsConversionCntrl != null)
+                wsConversionCntrl.Abort();
             wsConversionCntrl = null;
         }
 
@@ -50,6 +59,7 @@ namespace BrabeTro
             if (wsConversionCntrl == null)
             {
                 this.Close();
+                return;
             }
 
             _worker = new BackgroundWorker();

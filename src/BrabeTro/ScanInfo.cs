@@ -89,7 +89,7 @@ namespace BrabeTro
                     {
                         var data = param.Value;
                         data = data.Replace(',', '.');
-                        if (double.TryParse(data, out dblval))
+                        if (double.TryParse(data, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out dblval))
                         {
                             item.Mag = dblval;
                         }
@@ -178,8 +178,8 @@ namespace BrabeTro
         }
 
         /// <summary>
-        /// Returns false if the .sws file or its tile folder is missing, or if the first tile
-        /// cannot be opened.
+        /// Returns false if the .sws file, its tile folder or its Tiles.dat is missing, or if the
+        /// first tile cannot be opened.
         /// </summary>
         public static bool GetScanInfo(WorkspaceItem item)
         {
@@ -210,6 +210,7 @@ namespace BrabeTro
             Int16 iFmt = -1;
 
             FileInfo fitiles = new FileInfo(fmtStr);
+            if (!fitiles.Exists) return false;
             // The offset is at most 36 + 8 + 4 = 48, and the Int16 read there occupies bytes 48
             // and 49, hence the 50-byte minimum.
             if (fitiles.Length >= 50)
@@ -224,7 +225,7 @@ namespace BrabeTro
                     offset += 4;
 
 
-                using (BinaryReader brtiles = new BinaryReader(File.Open(fmtStr, FileMode.Open)))
+                using (BinaryReader brtiles = new BinaryReader(File.Open(fmtStr, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
                 {
                     brtiles.BaseStream.Position = offset;
 
@@ -234,8 +235,9 @@ namespace BrabeTro
 
             string filename = String.Empty;
             // Nonzero low 13 bits (mask 0x1FFF) mean uncompressed tiles. Version 100 and above
-            // always uses .raw, and format 2 means TIFF. Otherwise the tiles are JPEG.
-            if ((iFmt & 8191) > 0)
+            // always uses .raw, and format 2 means TIFF. A format left at -1, from a Tiles.dat under
+            // 50 bytes, is Unknown. Otherwise the tiles are JPEG.
+            if (iFmt != -1 && (iFmt & 8191) > 0)
             {             
                 // Bitmap format tiles
                 if (item.WorkspaceVersion >= 100)
@@ -279,6 +281,7 @@ namespace BrabeTro
                     {
                         item.isMono = true;
                     }
+                    img.Dispose();
                 }
             }
             catch (Exception)
