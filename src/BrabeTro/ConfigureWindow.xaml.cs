@@ -205,6 +205,7 @@ namespace BrabeTro
             {
                 OutputPath = cfd.FileName;
             }
+            cfd.Dispose();
             this.Focus();
         }
 

@@ -131,6 +131,7 @@ namespace BrabeTro
             {
                 this.OutputPath = dialog.FileName;
             }
+            dialog.Dispose();
             // Brings focus back to this window once the folder dialog closes.
             this.Focus();
         }

@@ -1,6 +1,7 @@
 // Stand-in for the Windows API Code Pack folder picker, which can't be had here. It holds the
 // members that ConfigureWindow and CopyConfigureWindow use, and shows the Windows Forms folder
 // browser in place of the shell's dialog.
+using System;
 using System.Windows;
 using System.Windows.Interop;
 
@@ -16,7 +17,7 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
     /// Only Title, InitialDirectory and FileName take effect; the other settings are kept but the
     /// folder browser has no use for them.
     /// </summary>
-    public class CommonOpenFileDialog
+    public class CommonOpenFileDialog : IDisposable
     {
         public string Title { get; set; }
         public bool IsFolderPicker { get; set; }
@@ -60,6 +61,13 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
                 this.FileName = dialog.SelectedPath;
                 return CommonFileDialogResult.Ok;
             }
+        }
+
+        /// <summary>
+        /// Nothing to release: ShowDialog disposes its folder browser before it returns.
+        /// </summary>
+        public void Dispose()
+        {
         }
     }
 }
