@@ -200,22 +200,22 @@ namespace BrabeTro
         private void SelectTileFormatItem(RalreLor.oiCopyTileFormat format)
         {
             // Clears every flag so that at most one item is marked current.
-            foreach (TileFormatItem tty in this.tileFormatItems)
+            foreach (TileFormatItem item in this.tileFormatItems)
             {
-                tty.CurrentItem = false;
+                item.CurrentItem = false;
             }
 
             // Matching is by display name. If no item's Name equals this string, the combo keeps
             // its selection and no item is flagged.
             string formatString = TileFormatItem.EnumToString(format);
-            foreach (TileFormatItem tty in this.tileFormatItems)
+            foreach (TileFormatItem item in this.tileFormatItems)
             {
-                if (formatString == tty.Name)
+                if (formatString == item.Name)
                 {
-                    tty.CurrentItem = true;
+                    item.CurrentItem = true;
                     // The window is initialized by now, so this raises SelectionChanged, which
                     // sets TileFormat and enables or disables the quality controls.
-                    this.cboFormat.SelectedItem = tty;
+                    this.cboFormat.SelectedItem = item;
                     break;
                 }
             }

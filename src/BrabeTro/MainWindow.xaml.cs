@@ -485,17 +485,17 @@ namespace BrabeTro
 
             System.Windows.Interop.WindowInteropHelper hw = new System.Windows.Interop.WindowInteropHelper(this);
 
-            Process File = new Process();
-            File.StartInfo.FileName = filePath;
-            File.StartInfo.WindowStyle = ProcessWindowStyle.Normal;
+            Process process = new Process();
+            process.StartInfo.FileName = filePath;
+            process.StartInfo.WindowStyle = ProcessWindowStyle.Normal;
             // Shell execution opens the PDF with its associated viewer. If that fails, ErrorDialog
             // shows the system error, owned by this window.
-            File.StartInfo.UseShellExecute = true;
-            File.StartInfo.ErrorDialog = true;               
-            File.StartInfo.ErrorDialogParentHandle = hw.Handle;
+            process.StartInfo.UseShellExecute = true;
+            process.StartInfo.ErrorDialog = true;               
+            process.StartInfo.ErrorDialogParentHandle = hw.Handle;
             try
             {
-                File.Start();
+                process.Start();
             }
             catch ( Exception er )
             {

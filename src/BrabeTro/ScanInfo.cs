@@ -161,11 +161,11 @@ namespace BrabeTro
 
                 if (bReadJpegCompression)
                 {
-                    string sVersion = data["Map"]["JPEGCompressionFactor"];
-                    if (sVersion != null)
+                    string sJpegCompression = data["Map"]["JPEGCompressionFactor"];
+                    if (sJpegCompression != null)
                     {
                         long iVal = 0;
-                        if (long.TryParse(sVersion, out iVal))
+                        if (long.TryParse(sJpegCompression, out iVal))
                         {
                             item.JpegCompression = iVal;
                         }
@@ -185,17 +185,17 @@ namespace BrabeTro
         {
             if (!File.Exists(item.Filename)) return false;
 
-            string True = Path.GetFileNameWithoutExtension(item.Filename);
+            string workspaceName = Path.GetFileNameWithoutExtension(item.Filename);
             // remove extension (.sws)
-            string result = Path.GetDirectoryName(item.Filename) + "\\" + True;
+            string tileFolder = Path.GetDirectoryName(item.Filename) + "\\" + workspaceName;
 
             // For C:\scans\A.sws the tile folder is C:\scans\A.
-            if (!Directory.Exists(result)) return false;
+            if (!Directory.Exists(tileFolder)) return false;
 
             bool fromXML = false;
             string xmlFilename;
 
-            xmlFilename = result + "\\ScanInfo.xml";
+            xmlFilename = tileFolder + "\\ScanInfo.xml";
             fromXML = LoadFromXML(item, xmlFilename);
 
             // Must run before Tiles.dat is read, because WorkspaceVersion chooses the offset.
@@ -205,11 +205,11 @@ namespace BrabeTro
 
             // examine tiles.dat to figure out the tiletype, and then open a tile for dimensions
 
-            string fmtStr = result + "\\Tiles.dat";
+            string tilesFile = tileFolder + "\\Tiles.dat";
 
             Int16 iFmt = -1;
 
-            FileInfo fitiles = new FileInfo(fmtStr);
+            FileInfo fitiles = new FileInfo(tilesFile);
             if (!fitiles.Exists) return false;
             // The offset is at most 36 + 8 + 4 = 48, and the Int16 read there occupies bytes 48
             // and 49, hence the 50-byte minimum.
@@ -225,7 +225,7 @@ namespace BrabeTro
                     offset += 4;
 
 
-                using (BinaryReader brtiles = new BinaryReader(File.Open(fmtStr, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                using (BinaryReader brtiles = new BinaryReader(File.Open(tilesFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
                 {
                     brtiles.BaseStream.Position = offset;
 
@@ -243,17 +243,17 @@ namespace BrabeTro
                 if (item.WorkspaceVersion >= 100)
                 {
                     item.TileFormat = "Raw";
-                    filename = result + "\\Tile000001.raw";
+                    filename = tileFolder + "\\Tile000001.raw";
                 }
                 else if (iFmt == 2)
                 {
                     item.TileFormat = "Tiff";
-                    filename = result + "\\Tile000001.tif";
+                    filename = tileFolder + "\\Tile000001.tif";
                 }
                 else
                 {
                     item.TileFormat = "Bitmap";
-                    filename = result + "\\Tile000001.bmp";
+                    filename = tileFolder + "\\Tile000001.bmp";
                 }
             }
             else if (iFmt == -1)
@@ -264,7 +264,7 @@ namespace BrabeTro
             {
                 // Jpeg format tiles
                 item.TileFormat = "Jpeg";
-                filename = result + "\\Tile000001.jpg";
+                filename = tileFolder + "\\Tile000001.jpg";
             }
 
 
