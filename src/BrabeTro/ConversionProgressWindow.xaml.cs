@@ -118,7 +118,7 @@ namespace BrabeTro
             double percentage = 0;
             if (progressBar.Maximum > 0)
             {
-                percentage = (double)value / progressBar.Maximum;
+                percentage = value / progressBar.Maximum;
                 percentage *= 100;
                 if (percentage > 100)
                     percentage = 100;

@@ -56,7 +56,7 @@ namespace BrabeTro
         /// <summary>
         /// Quality is a fraction from 0 to 1, matching the slider range, so 90% is stored as 0.90.
         /// </summary>
-        public double _quality = 90.0 / 100.0;
+        public double _quality = 0.90;
 
         public CopyConfigureWindow(string outputPath, double quality, RalreLor.oiCopyTileFormat tileFormat)
         {
@@ -75,8 +75,8 @@ namespace BrabeTro
 
             this.cboFormat.ItemsSource = this.tileFormatItems;
 
-            this.txtboxOutputFolder.DataContext = (CopyConfigureWindow)this;
-            this.txtBoxQuality.DataContext = (CopyConfigureWindow)this;
+            this.txtboxOutputFolder.DataContext = this;
+            this.txtBoxQuality.DataContext = this;
 
             this.initialized = true;
         }
@@ -187,10 +187,9 @@ namespace BrabeTro
             if (this.txtBoxQuality.Text.Length > 0)
             {
                 double d = 0.0;
-                Boolean parseOk = Double.TryParse(this.txtBoxQuality.Text, out d);
-                if (parseOk)
+                if (Double.TryParse(this.txtBoxQuality.Text, out d))
                 {
-                    this.sliderQuality.Value = Convert.ToDouble(this.txtBoxQuality.Text);
+                    this.sliderQuality.Value = d;
                     this.Quality = d;
                 }
             }

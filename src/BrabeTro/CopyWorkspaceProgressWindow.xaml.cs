@@ -160,7 +160,7 @@ namespace BrabeTro
             double percentage = 0;
             if (progressBar.Maximum > 0)
             {
-                percentage = (double)value / progressBar.Maximum;
+                percentage = value / progressBar.Maximum;
                 percentage *= 100;
             }
             

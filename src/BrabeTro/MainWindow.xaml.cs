@@ -291,14 +291,14 @@ namespace BrabeTro
                     this._outputPath = element.Value;
                 element = doc.Root.Element("Format");
                 if (element != null)
-                    this._format = FormatItem.StringToEnum(element.Value.ToString());
+                    this._format = FormatItem.StringToEnum(element.Value);
                 element = doc.Root.Element("Compression");
                 if (element != null) 
-                    this._compression = CompressionItem.StringToEnum(element.Value.ToString());
+                    this._compression = CompressionItem.StringToEnum(element.Value);
                 element = doc.Root.Element("Quality");
                 // A field is assigned only when TryParse succeeds. For example, "abc" leaves
                 // _quality at its current value, 0.90 by default.
-                double qualityProbe; qualityProbe = .9;
+                double qualityProbe = .9;
                 if (element != null)
                 {
                     if (Double.TryParse(element.Value, out qualityProbe))
@@ -320,7 +320,7 @@ namespace BrabeTro
                 }
                 element = doc.Root.Element("CopyTileFormat");
                 if (element != null)
-                     this._copyTileFormat = TileFormatItem.StringToEnum(element.Value.ToString());
+                     this._copyTileFormat = TileFormatItem.StringToEnum(element.Value);
                 doc = null;
             }
             catch (Exception er)
